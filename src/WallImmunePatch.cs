@@ -38,7 +38,7 @@ namespace WallImmune
         
         /// <summary>
         /// Walls are detected through def.IsWall and the rest by name fragments; any defName
-        /// containing "Door" counts, so security doors and autodoors fall in here too.
+        /// containing "Door" or "Autodoor" counts, so security doors and autodoors fall in here too.
         /// </summary>
         public static bool IsStructuralBuilding(Thing thing)
         {
@@ -46,7 +46,7 @@ namespace WallImmune
             string label = thing.def.label?.ToLower() ?? "";
             
             if (thing.def.IsWall) return true;
-            if (defName.Contains("Door")) return true;
+            if (defName.Contains("Door") || defName.Contains("Autodoor")) return true;
             if (defName.Contains("Column") || defName.Contains("Pillar") || 
                 label.Contains("柱") || label.Contains("支撑")) return true;
             if (defName.Contains("Fence") || label.Contains("栅栏") || 
