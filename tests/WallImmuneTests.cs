@@ -123,11 +123,11 @@ public class WallImmuneTests
     [InlineData("Door", null, "Steel", 9, 25)]
     [InlineData("Wall", null, "WoodLog", 3, 8)]
     [InlineData("Wall", null, null, 2, 6)]
-    public void StructuralLimit_ByTypeBeforeMaterial(string defName, string label, string stuff, int limit, int miningLimit)
+    public void StructuralLimit_ForWallsAndNamedTypes_ByTypeBeforeMaterial(string defName, string label, string stuff, int limit, int miningLimit)
     {
-        var thing = Building(defName, stuff, label, isWall: true);
-        Assert.Equal(limit, WallImmunePatch.GetStructuralThreshold(thing, false));
-        Assert.Equal(miningLimit, WallImmunePatch.GetStructuralThreshold(thing, true));
+        var thing = Building(defName, stuff, label, isWall: defName == "Wall");
+        Assert.Equal(limit, WallImmunePatch.GetThreshold(thing, false));
+        Assert.Equal(miningLimit, WallImmunePatch.GetThreshold(thing, true));
     }
 
     [Fact]
