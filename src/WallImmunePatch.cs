@@ -223,6 +223,13 @@ namespace WallImmune
         public static void Prefix(ref DamageInfo dinfo, Thing __instance, out float __state)
         {
             __state = __instance.HitPoints;
+            // A hit within the limit that would take the last hit points is emptied before it
+            // lands, since the building would be destroyed before the postfix restores them.
+            if (IsProtected(__instance) && dinfo.Amount >= __instance.HitPoints)
+            {
+                int threshold = GetThreshold(__instance, IsMiningDamage(dinfo));
+                if (threshold > 0 && dinfo.Amount <= threshold) dinfo.SetAmount(0);
+            }
         }
         
         [HarmonyPostfix]

@@ -84,6 +84,10 @@ public class WallImmuneTests
         var wall = Building("Wall", "Steel", isWall: true);
         Assert.Equal(0, Hit(wall, 9));
         Assert.Equal(9, Hit(wall, 9.1f));
+        var damagedWall = Building("Wall", "Steel", isWall: true);
+        damagedWall.HitPoints = 5;
+        Assert.Equal(0, Hit(damagedWall, 9));
+        Assert.False(damagedWall.Destroyed);
     }
 
     [Fact]

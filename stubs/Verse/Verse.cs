@@ -1,7 +1,7 @@
 /*
  * Stand-in for the game's library (namespace Verse) that lets this mod build and run here. It
- * holds only the members that the mod calls; the game's own library replaces it when the game
- * loads the mod.
+ * holds only the members that the mod calls, and destroys a thing whose hit points a hit takes; the
+ * game's own library replaces it when the game loads the mod.
  */
 using System;
 using System.Collections.Generic;
@@ -46,11 +46,16 @@ namespace Verse
     public struct DamageInfo
     {
         public DamageDef Def { get; }
-        public float Amount { get; }
+        public float Amount { get; private set; }
 
         public DamageInfo(DamageDef def, float amount)
         {
             Def = def;
+            Amount = amount;
+        }
+
+        public void SetAmount(float amount)
+        {
             Amount = amount;
         }
     }
@@ -60,12 +65,15 @@ namespace Verse
         public ThingDef def;
         public ThingDef Stuff { get; set; }
         public int HitPoints { get; set; }
+        public bool Destroyed { get; private set; }
 
-        // Kept out of line so that the Harmony patch on it is seen by every caller.
+        // Kept out of line so that the Harmony patch on it is seen by every caller. A hit that
+        // takes the last hit points destroys the thing.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void TakeDamage(DamageInfo dinfo)
         {
             HitPoints -= (int)dinfo.Amount;
+            if (HitPoints <= 0) Destroyed = true;
         }
     }
 
