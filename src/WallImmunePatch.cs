@@ -220,7 +220,7 @@ namespace WallImmune
         /// parameter, carrying the hit points from before TakeDamage ran.
         /// </summary>
         [HarmonyPrefix]
-        public static void Prefix(ref DamageInfo dinfo, Thing __instance, out float __state)
+        public static void Prefix(ref DamageInfo dinfo, Thing __instance, out int __state)
         {
             __state = __instance.HitPoints;
             // A hit within the limit that would take the last hit points is emptied before it
@@ -233,7 +233,7 @@ namespace WallImmune
         }
         
         [HarmonyPostfix]
-        public static void Postfix(ref DamageInfo dinfo, Thing __instance, float __state)
+        public static void Postfix(ref DamageInfo dinfo, Thing __instance, int __state)
         {
             if (!IsProtected(__instance)) return;
             
@@ -246,7 +246,7 @@ namespace WallImmune
             {
                 // Only HitPoints is restored; anything else TakeDamage did during the call is left
                 // as it is.
-                __instance.HitPoints = (int)__state;
+                __instance.HitPoints = __state;
             }
         }
     }
