@@ -152,11 +152,7 @@ namespace WallImmune
             
             foreach (var cost in costList)
             {
-                string costDefName = cost.thingDef.defName;
-                int count = cost.count;
-                
-                float weight = GetMaterialWeight(costDefName);
-                materialScore += count * weight;
+                materialScore += cost.count * GetMaterialWeight(cost.thingDef.defName);
             }
             
             foreach (var cost in costList)
